@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 using NativeModule;
 
@@ -49,7 +50,7 @@ internal unsafe partial class Module1
 		*(ushort*)((byte*)&address + 2) = htons(SequenceLogServicePort);
 		void* host = Marshal.StringToHGlobalAnsi("127.0.0.1").ToPointer();
 		*(uint*)((byte*)&address + 4) = inet_addr((sbyte*)host);
-		Marshal.FreeHGlobal(new System.IntPtr(host));
+		Marshal.FreeHGlobal(new IntPtr(host));
 		if (connect(s, &address, 16) != 0)
 		{
 			closesocket(s);

@@ -12,7 +12,7 @@ public unsafe class SequenceLogTests
 	/// Starts a listener on the client's port and a new client, as the first step-in of a process
 	/// does, runs the steps, then releases the client and gives the lines that the listener got.
 	/// </summary>
-	private static string[] Receive(Action steps)
+	internal static string[] Receive(Action steps)
 	{
 		TcpListener listener = new TcpListener(IPAddress.Loopback, Module1.SequenceLogServicePort);
 		listener.Start();

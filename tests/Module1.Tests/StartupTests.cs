@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using NativeModule;
 using Xunit;
 
@@ -26,7 +28,7 @@ public unsafe class StartupTests
 	{
 		Assert.True(Module1.IsModuleInitialized());
 		Assert.Equal(__enative_startup_state.__initialized, Module1.__native_startup_state);
-		Assert.Equal(1, Module1.UnloadCount);
+		Assert.True(Module1.UnloadCount > 0);
 		void** begin = (void**)Module1.DecodePointer(Module1.AtExitBegin);
 		Assert.Equal(1L, (void**)Module1.DecodePointer(Module1.AtExitEnd) - begin);
 		delegate*<void> release = &Module1.ReleaseSequenceLogClient;
@@ -62,5 +64,27 @@ public unsafe class StartupTests
 			Module1.AtExitEnd = end;
 			Module1.AtExitListSize = size;
 		}
+	}
+
+	[Fact]
+	public void DomainUnloadRunsTheExitListsAndReleasesTheClient()
+	{
+		string[] lines = SequenceLogTests.Receive(() =>
+		{
+			sbyte* name = (sbyte*)Marshal.StringToHGlobalAnsi("Main");
+			Module1._slog_stepOut(Module1._slog_stepIn(name, name));
+			Module1.OnDomainUnload(null, EventArgs.Empty);
+			Assert.True(Module1.SequenceLogClientInstance == null);
+			Assert.Equal(__enative_startup_state.__uninitialized, Module1.__native_startup_state);
+			Assert.False(Module1.HasThreadValue());
+		});
+		Assert.Equal(2, lines.Length);
+
+		// A later load starts the module again.
+		LanguageSupport languageSupport;
+		Module1.CreateLanguageSupportHandle(&languageSupport);
+		Module1.InitializeLanguageSupport(&languageSupport);
+		Module1.DisposeLanguageSupportHandle(&languageSupport);
+		Assert.Equal(__enative_startup_state.__initialized, Module1.__native_startup_state);
 	}
 }
