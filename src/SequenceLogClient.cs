@@ -128,17 +128,19 @@ internal unsafe partial class Module1
 				*seq = ++*(uint*)((byte*)c + 16);
 				*(uint*)((byte*)item + 4) = *seq;
 			}
-			string line = (*(int*)item == 1 ? "IN" : "OUT") + "\t" + *(uint*)((byte*)item + 4) + "\t" + *(uint*)((byte*)item + 8);
-			if (*(int*)item == 1)
-			{
-				line += "\t" + GetUtf8Text(*(sbyte**)((byte*)item + 16)) + "\t" + GetUtf8Text(*(sbyte**)((byte*)item + 24));
-			}
 			LogServer.CoreString text;
 			CopyCoreString(&text, null);
-			fixed (char* unicode = line + "\n")
+			fixed (char* unicode = (*(int*)item == 1 ? "IN\t" : "OUT\t") + *(uint*)((byte*)item + 4) + "\t" + *(uint*)((byte*)item + 8))
 			{
 				AssignCoreString(&text, unicode);
 			}
+			if (*(int*)item == 1)
+			{
+				AppendSequenceLogField(&text, *(sbyte**)((byte*)item + 16));
+				AppendSequenceLogField(&text, *(sbyte**)((byte*)item + 24));
+			}
+			sbyte newline = 10;
+			AppendCoreString(&text, &newline, 1);
 			if (*(ulong*)c != ulong.MaxValue)
 			{
 				send(*(ulong*)c, *(sbyte**)&text, *(int*)((byte*)&text + 12), 0);
@@ -153,14 +155,15 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static string GetUtf8Text(sbyte* utf8)
+	/// <summary>
+	/// Appends a tab and the 0-terminated UTF-8 text as it is.
+	/// </summary>
+	internal static void AppendSequenceLogField(LogServer.CoreString* text, sbyte* field)
 	{
-		LogServer.UTF16LE unicode;
-		*(char**)&unicode = null;
-		AssignUtf8ToUtf16(&unicode, utf8);
-		string text = new string(GetUtf16Buffer(&unicode));
-		FreeUtf16(&unicode);
-		return text;
+		sbyte tab = 9;
+		AppendCoreString(text, &tab, 1);
+		// strchr with 0 finds the terminator, so the difference is the length in bytes.
+		AppendCoreString(text, field, (int)(strchr(field, 0) - field));
 	}
 
 	/// <summary>
