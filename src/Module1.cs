@@ -1220,6 +1220,11 @@ internal unsafe partial class Module1
 
 	internal static void SetCoreStringFromUtf8(LogServer.CoreString* str, sbyte* utf8)
 	{
+		LogServer.UTF16LE unicode;
+		*(char**)&unicode = null;
+		AssignUtf8ToUtf16(&unicode, utf8);
+		AssignCoreString(str, GetUtf16Buffer(&unicode));
+		FreeUtf16(&unicode);
 	}
 
 	/// <summary>

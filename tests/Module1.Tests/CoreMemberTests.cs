@@ -46,6 +46,11 @@ public unsafe class CoreMemberTests
 		}
 		Assert.Equal("\u65e5\u672cA", Read(str));
 		Assert.Equal(0, (*(sbyte**)str)[7]);
+		fixed (byte* utf8 = Encoding.UTF8.GetBytes("\u00e9t\u00e9\0"))
+		{
+			Module1.SetCoreStringFromUtf8(str, (sbyte*)utf8);
+		}
+		Assert.Equal("\u00e9t\u00e9", Read(str));
 	}
 
 	/// <summary>
