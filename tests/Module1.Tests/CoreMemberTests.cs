@@ -51,6 +51,34 @@ public unsafe class CoreMemberTests
 			Module1.SetCoreStringFromUtf8(str, (sbyte*)utf8);
 		}
 		Assert.Equal("\u00e9t\u00e9", Read(str));
+
+		// The lead bytes of a 1-, 2-, 3- and 4-byte character, and a stray continuation byte.
+		fixed (byte* text = Encoding.UTF8.GetBytes("a\u00e9\u65e5\U0001F600"))
+		{
+			Assert.Equal(1, Module1.GetUtf8SequenceLength((sbyte*)text));
+			Assert.Equal(2, Module1.GetUtf8SequenceLength((sbyte*)text + 1));
+			Assert.Equal(3, Module1.GetUtf8SequenceLength((sbyte*)text + 3));
+			Assert.Equal(4, Module1.GetUtf8SequenceLength((sbyte*)text + 6));
+			Assert.Equal(1, Module1.GetUtf8SequenceLength((sbyte*)text + 2));
+		}
+	}
+
+	[Fact]
+	public void DateTimePacksIntoOneValue()
+	{
+		LogServer.DateTime dateTime;
+		LogServer.DateTime* c = Module1.ClearDateTime(&dateTime);
+		Module1.SetYear(c, 2024u);
+		Module1.SetMonth(c, 3u);
+		Module1.SetDay(c, 5u);
+		Module1.SetHour(c, 13u);
+		Module1.SetMinute(c, 45u);
+		Module1.SetSecond(c, 30u);
+		Module1.SetMilliseconds(c, 999u);
+		Assert.Equal(0x7C03050D2D1E03E7UL, Module1.GetRawDateTime(c));
+		Assert.Equal(999u, Module1.GetMilliseconds(c));
+		Module1.SetDay(c, 28u);
+		Assert.Equal(0x7C031C0D2D1E03E7UL, Module1.GetRawDateTime(c));
 	}
 
 	/// <summary>
