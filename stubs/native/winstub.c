@@ -105,12 +105,17 @@ int CloseHandle(void *object)
 	return 1;
 }
 
-/* Converts count bytes between two iconv encodings; a null output only measures. */
-static int convert(const char *to, const char *from, const char *in, size_t count, char *out, size_t size)
+/*
+ * Converts count bytes between two iconv encodings; a null output only measures. An input unit
+ * (unit bytes) that is invalid or unmappable becomes the replacement, as Windows converts it
+ * when no MB_ERR_INVALID_CHARS or WC_ERR_INVALID_CHARS flag is given.
+ */
+static int convert(const char *to, const char *from, const char *in, size_t count, char *out, size_t size,
+	size_t unit, const char *replacement)
 {
 	char scratch[256];
 	char *next_in = (char *)in, *next_out;
-	size_t left_in = count, left_out, produced = 0;
+	size_t left_in = count, left_out, produced = 0, length = strlen(replacement);
 	iconv_t cd = iconv_open(to, from);
 	if (cd == (iconv_t)-1)
 		return -1;
@@ -119,7 +124,13 @@ static int convert(const char *to, const char *from, const char *in, size_t coun
 		left_out = out ? size - produced : sizeof scratch;
 		size_t result = iconv(cd, &next_in, &left_in, &next_out, &left_out);
 		produced += (size_t)(next_out - (out ? out + produced : scratch));
-		if (result == (size_t)-1 && (errno != E2BIG || out)) {
+		if (result == (size_t)-1 && (errno == EILSEQ || errno == EINVAL) && (!out || size - produced >= length)) {
+			if (out)
+				memcpy(out + produced, replacement, length);
+			produced += length;
+			next_in += unit < left_in ? unit : left_in;
+			left_in -= unit < left_in ? unit : left_in;
+		} else if (result == (size_t)-1 && (errno != E2BIG || out)) {
 			produced = (size_t)-1;
 			break;
 		}
@@ -137,7 +148,8 @@ static const char *code_page(uint32_t page)
 int MultiByteToWideChar(uint32_t page, uint32_t flags, const char *text, int count, uint16_t *unicode, int size)
 {
 	size_t bytes = count < 0 ? strlen(text) + 1 : (size_t)count;
-	int produced = convert("UTF-16LE", code_page(page), text, bytes, (char *)(size ? unicode : NULL), (size_t)size * 2);
+	int produced = convert("UTF-16LE", code_page(page), text, bytes, (char *)(size ? unicode : NULL), (size_t)size * 2,
+		1, "\xFD\xFF");
 	return produced < 0 ? 0 : produced / 2;
 }
 
@@ -152,7 +164,8 @@ int WideCharToMultiByte(uint32_t page, uint32_t flags, const uint16_t *unicode, 
 	} else {
 		length = (size_t)count;
 	}
-	int produced = convert(code_page(page), "UTF-16LE", (const char *)unicode, length * 2, size ? text : NULL, (size_t)size);
+	int produced = convert(code_page(page), "UTF-16LE", (const char *)unicode, length * 2, size ? text : NULL, (size_t)size,
+		2, page == 65001u ? "\xEF\xBF\xBD" : "?");
 	return produced < 0 ? 0 : produced;
 }
 

@@ -51,6 +51,12 @@ public unsafe class CoreMemberTests
 			Module1.SetCoreStringFromUtf8(str, (sbyte*)utf8);
 		}
 		Assert.Equal("\u00e9t\u00e9", Read(str));
+		// A byte that is not UTF-8 becomes the replacement character, as Windows converts it.
+		fixed (byte* latin1 = new byte[] { 0x63, 0x61, 0x66, 0xE9, 0 })
+		{
+			Module1.SetCoreStringFromUtf8(str, (sbyte*)latin1);
+		}
+		Assert.Equal("caf\ufffd", Read(str));
 
 		// The lead bytes of a 1-, 2-, 3- and 4-byte character, and a stray continuation byte.
 		fixed (byte* text = Encoding.UTF8.GetBytes("a\u00e9\u65e5\U0001F600"))
