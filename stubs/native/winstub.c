@@ -106,8 +106,8 @@ int CloseHandle(void *object)
 }
 
 /*
- * Converts count bytes between two iconv encodings; a null output only measures. An input unit
- * (unit bytes) that is invalid or unmappable becomes the replacement, as Windows converts it
+ * Converts count bytes between two iconv encodings; a null output only measures. Each input unit
+ * of unit bytes that is invalid or has no mapping becomes the replacement, as Windows converts
  * when no MB_ERR_INVALID_CHARS or WC_ERR_INVALID_CHARS flag is given.
  */
 static int convert(const char *to, const char *from, const char *in, size_t count, char *out, size_t size,
@@ -128,8 +128,8 @@ static int convert(const char *to, const char *from, const char *in, size_t coun
 			if (out)
 				memcpy(out + produced, replacement, length);
 			produced += length;
-			next_in += unit < left_in ? unit : left_in;
-			left_in -= unit < left_in ? unit : left_in;
+			next_in += unit;
+			left_in -= unit;
 		} else if (result == (size_t)-1 && (errno != E2BIG || out)) {
 			produced = (size_t)-1;
 			break;
