@@ -1513,7 +1513,7 @@ internal unsafe partial class Module1
 			{
 				FinalizeLanguageSupport(c, null);
 			}
-			ThrowModuleLoadError(GetGcHandleMessage((GcHandleRoot*)c), (Exception)null);
+			ThrowModuleLoadError(GetGcHandleMessage((GcHandleRoot*)c), null);
 		}
 	}
 
@@ -1682,7 +1682,7 @@ internal unsafe partial class Module1
 		if (AcquireThreadDepth())
 		{
 			IntPtr block = Marshal.AllocHGlobal(256);
-			AtExitBegin = (delegate*<void>*)EncodePointer(block.ToPointer());
+			AtExitBegin = EncodePointer(block.ToPointer());
 			AtExitEnd = AtExitBegin;
 			AtExitListSize = 32UL;
 			result = 1;
@@ -1701,7 +1701,7 @@ internal unsafe partial class Module1
 		if (AcquireThreadDepth())
 		{
 			IntPtr block = Marshal.AllocHGlobal(256);
-			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
+			__onexitbegin_app_domain = EncodePointer(block.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32UL;
 		}
