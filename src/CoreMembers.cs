@@ -144,7 +144,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// SOL_SOCKET and SO_RCVBUF: the receive buffer size.
 	/// </summary>
-	internal static void SetSocketOptionSigned(LogServer.Socket* c, uint* value)
+	internal static void SetReceiveBufferSize(LogServer.Socket* c, uint* value)
 	{
 		setsockopt(*(ulong*)c, 0xFFFF, 0x1002, (sbyte*)value, 4);
 	}
@@ -152,7 +152,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// SOL_SOCKET and SO_SNDBUF: the send buffer size.
 	/// </summary>
-	internal static void SetSocketOptionUnsigned(LogServer.Socket* c, uint* value)
+	internal static void SetSendBufferSize(LogServer.Socket* c, uint* value)
 	{
 		setsockopt(*(ulong*)c, 0xFFFF, 0x1001, (sbyte*)value, 4);
 	}

@@ -1101,14 +1101,14 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// The pointer is reinterpreted, not converted, so the bits pass through unchanged.
 	/// </summary>
-	internal static void SetSocketOptionSigned(LogServer.Socket* c, int* value)
+	internal static void SetReceiveBufferSize(LogServer.Socket* c, int* value)
 	{
-		SetSocketOptionSigned(c, (uint*)value);
+		SetReceiveBufferSize(c, (uint*)value);
 	}
 
-	internal static void SetSocketOptionUnsigned(LogServer.Socket* c, int* value)
+	internal static void SetSendBufferSize(LogServer.Socket* c, int* value)
 	{
-		SetSocketOptionUnsigned(c, (uint*)value);
+		SetSendBufferSize(c, (uint*)value);
 	}
 
 	/// <summary>

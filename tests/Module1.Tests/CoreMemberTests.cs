@@ -199,8 +199,8 @@ public unsafe class CoreMemberTests
 
 				int receive = 40000;
 				int send = 50000;
-				Module1.SetSocketOptionSigned(&socket, &receive);
-				Module1.SetSocketOptionUnsigned(&socket, &send);
+				Module1.SetReceiveBufferSize(&socket, &receive);
+				Module1.SetSendBufferSize(&socket, &send);
 				// Linux keeps twice the size that is asked for.
 				Assert.Equal(80000, accepted.ReceiveBufferSize);
 				Assert.Equal(100000, accepted.SendBufferSize);
