@@ -96,7 +96,11 @@ internal unsafe partial class Module1
 		return order < 0 || order == 0 && leftLength < rightLength;
 	}
 
-	internal static void ReleaseRecord(NativeInterop.NativeRecord24* c)
+	/// <summary>
+	/// The vector holds three pointers into one block of storage: its first element, the end of its
+	/// elements and the end of the block.
+	/// </summary>
+	internal static void ReleaseRecord(NativeInterop.RecordVector* c)
 	{
 		delete(*(void**)c);
 		*(void**)c = null;

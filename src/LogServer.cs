@@ -289,7 +289,7 @@ namespace NativeInterop
 	}
 
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct NativeRecord24
+	internal struct RecordVector
 	{
 	}
 

@@ -1158,7 +1158,7 @@ internal unsafe partial class Module1
 		return *(long*)c - *(long*)timeSpan;
 	}
 
-	internal static void DestroyRecord(NativeInterop.NativeRecord24* c)
+	internal static void DestroyRecord(NativeInterop.RecordVector* c)
 	{
 		ReleaseRecord(c);
 	}
