@@ -48,9 +48,9 @@ internal unsafe partial class Module1
 		*(ulong*)((byte*)&address + 8) = 0UL;
 		*(ushort*)&address = 2;
 		*(ushort*)((byte*)&address + 2) = htons(SequenceLogServicePort);
-		void* host = Marshal.StringToHGlobalAnsi("127.0.0.1").ToPointer();
+		IntPtr host = Marshal.StringToHGlobalAnsi("127.0.0.1");
 		*(uint*)((byte*)&address + 4) = inet_addr((sbyte*)host);
-		Marshal.FreeHGlobal(new IntPtr(host));
+		Marshal.FreeHGlobal(host);
 		if (connect(s, &address, 16) != 0)
 		{
 			closesocket(s);
